@@ -38,6 +38,7 @@ public static class Logger
     {
         try
         {
+            Directory.CreateDirectory(Path);
             var files = Directory.GetFiles(Path);
             int count = 0;
             foreach (var file in files)

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using DraleRel.DBUtilities;
 using DraleRel.Models;
-using DraleRel.ServiceReferences;
+using ServiceReferences;
 
 namespace DraleRel;
 

@@ -1,5 +1,6 @@
 using DraleRel.Handlers;
 using DraleRel.Models;
+using DraleRel.Models.OrderlineRules;
 using System.ComponentModel;
 
 namespace DraleRel.Controls
@@ -113,9 +114,9 @@ namespace DraleRel.Controls
             GroupedOrderlineDict.Clear();
             foreach (OrderlineModel item in OriginalList)
             {
-                // Finished orders hide lines whose status is Ready or later, so a group may end up
+                // Finished orders hide lines whose status is Completed or later, so a group may end up
                 // with no visible lines.
-                if (FinishedOrder && item.Status >= OrderlineStatus.Ready)
+                if (FinishedOrder && item.Status >= OrderOrderlineStatus.Completed)
                 {
                     continue;
                 }
@@ -143,7 +144,7 @@ namespace DraleRel.Controls
                 // shown without one.
                 if (GroupedOrderlineDict.Count > 1)
                 {
-                    OrderlineRulesModel rl = orderlines[0].OrderlineRuleset;
+                    OrderlineRuleModel rl = orderlines[0].OrderlineRuleset;
                     OrderlineHeader header = new OrderlineHeader
                     {
                         Count = 0M,

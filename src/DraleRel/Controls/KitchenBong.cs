@@ -9,7 +9,6 @@ using DraleRel.Models;
 using DraleRel.Models.Orders;
 using DraleRel.Properties;
 using DraleRel.Services.Orders;
-using DraleRel.UI.Collections;
 
 namespace DraleRel.Controls
 {
@@ -121,16 +120,16 @@ namespace DraleRel.Controls
 
         private void ToggleOrderlineGroup(OrderlineHeader header)
         {
-            if (OrderlinesDGV.DataSource is not OrderlineGroupedBindingList)
+            if (OrderlinesDGV.DataSource is not GroupedBindingList)
             {
                 return;
             }
-            OrderlineGroupedBindingList list = (OrderlineGroupedBindingList)OrderlinesDGV.DataSource;
+            GroupedBindingList list = (GroupedBindingList)OrderlinesDGV.DataSource;
             // IsToggled true means the group is expanded and its rows are shown.
             header.IsToggled = !header.IsToggled;
 
 
-            list.ToggleState[header.OrderlineRuleId] = header.IsToggled;
+            list.ToggleState[header.OrderlineRuleset.Priority] = header.IsToggled;
 
             CurrencyManager cm = (CurrencyManager)BindingContext[OrderlinesDGV.DataSource];
             // The currency manager is suspended because a bound grid refuses to hide the row at
@@ -140,7 +139,7 @@ namespace DraleRel.Controls
             // Row 0 is never hidden.
             for (int i = 1; i < OrderlinesDGV.Rows.Count; i++)
             {
-                if (OrderlinesDGV.Rows[i].DataBoundItem is OrderlineModel ol && list.GroupedOrderlineDict[header.OrderlineRuleId].Contains(ol))
+                if (OrderlinesDGV.Rows[i].DataBoundItem is OrderlineModel ol && list.GroupedOrderlineDict[header.OrderlineRuleset.Priority].Contains(ol))
                 {
                     OrderlinesDGV.Rows[i].Visible = header.IsToggled;
                 }
@@ -156,7 +155,7 @@ namespace DraleRel.Controls
         /// </summary>
         private void OnRowPrePaint(object? sender, DataGridViewRowPrePaintEventArgs e)
         {
-            if (OrderlinesDGV.DataSource is not OrderlineGroupedBindingList list)
+            if (OrderlinesDGV.DataSource is not GroupedBindingList list)
             {
                 return;
             }
@@ -209,7 +208,7 @@ namespace DraleRel.Controls
             ol.OrderlineCompletedTimeStamp = newStatus is OrderOrderlineStatus.Awaiting or OrderOrderlineStatus.Completed ? DateTime.Now : null;
 
             int index = Order.Orderlines.IndexOf(ol);
-            KitchenComHandler2.RunOnUIThread(() => Order.Orderlines.ResetItem(index));
+            Handlers.KitchenComHandler.RunOnUIThread(() => Order.Orderlines.ResetItem(index));
             OrderlineStatusChanged?.Invoke(this, EventArgs.Empty);
 
             // The change is recorded with the previous status and is not awaited.

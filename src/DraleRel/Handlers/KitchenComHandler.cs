@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Windows.Forms;
-using DraleRel.Enums;
 using DraleRel.Extentions;
 using DraleRel.Models;
 using DraleRel.Services.Orders;
@@ -34,6 +33,9 @@ namespace DraleRel.Handlers
         private static int threadSleepTimer = 2000;
 
         private static System.Windows.Forms.Timer retryTimer;
+
+        public static void RunOnUIThread(Action action) => UIThread.Send(_ => action(), null);
+
         public static void InitKitchenComHandler()
         {
             // Guards against a second start creating duplicate workers and a second retry timer.
@@ -549,7 +551,7 @@ namespace DraleRel.Handlers
             }
         }
 
-        private static void UpdateOrderlines(BindingList<OrderlineModel> newOrderlines, BindingList<OrderlineModel> existingOrderlines)
+        public static void UpdateOrderlines(BindingList<OrderlineModel> newOrderlines, BindingList<OrderlineModel> existingOrderlines)
         {
             bool changesOccurred = false;
             try

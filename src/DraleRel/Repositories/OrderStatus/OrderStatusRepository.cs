@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using DraleRel.DbContext;
-using DraleRel.DbContext.CrudRepository;
 using DraleRel.Models.Orders;
 using DraleRel.Repositories;
 

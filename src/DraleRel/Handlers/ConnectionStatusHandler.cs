@@ -1,0 +1,6 @@
+namespace DraleRel.Handlers;
+
+public class ConnectionStatusHandler
+{
+    public bool IsOnline { get; set; }
+}

@@ -1,0 +1,132 @@
+using System.ComponentModel;
+using System.Data;
+using DraleRel.DBUtilities;
+using DraleRel.Extentions;
+using DraleRel.Handlers;
+using DraleRel.Models.DTOs;
+using DraleRel.Models.OrderlineRules;
+using DraleRel.Repositories.Orders;
+using Microsoft.Data.SqlClient;
+
+namespace DraleRel.Services.Orders;
+
+/// <summary>
+/// Reads the open POS orders with their lines, and patches them into the displayed order list.
+/// </summary>
+public class OrderService
+{
+    private readonly OrderlineRepository _orderlineRepository = new();
+
+    public List<OrderModel> GetOrdersFromDb()
+    {
+        var orders = new List<OrderModel>();
+        using (var connection = new SqlConnection(DBConnections.GetConString()))
+        {
+            connection.Open();
+            // Orders the kitchen has finished with (claimed or cancelled) are not read again.
+            using var command = new SqlCommand(
+                "SELECT o.OrderID, o.OrderRef, o.OrderType, o.DeliveryPhone, s.Status, s.Notified, s.ActionTimeStamp " +
+                "FROM Orders o LEFT JOIN zKitchenAppOrdersStatus s ON s.OrderRef = o.OrderID " +
+                "WHERE o.Closed = @Closed AND (s.Status IS NULL OR s.Status < @Claimed)", connection);
+            command.Parameters.Add("@Closed", SqlDbType.Bit).Value = false;
+            command.Parameters.Add("@Claimed", SqlDbType.Int).Value = OrderOrderlineStatus.Claimed;
+            using var reader = command.ExecuteReader();
+            while (reader.Read())
+            {
+                var status = reader.IsDBNull(4) ? OrderOrderlineStatus.Received : (OrderOrderlineStatus)reader.GetInt32(4);
+                orders.Add(new OrderModel
+                {
+                    OrderID = reader.GetInt32(0),
+                    OrderRef = reader.IsDBNull(1) ? string.Empty : reader.GetString(1),
+                    OrderType = reader.GetInt32(2),
+                    DeliveryPhone = reader.IsDBNull(3) ? null : reader.GetString(3),
+                    Status = status,
+                    NotifiedFinishedOrder = !reader.IsDBNull(5) && reader.GetInt32(5) == 1,
+                    CompletedTimeStamp = status == OrderOrderlineStatus.Completed && !reader.IsDBNull(6) ? reader.GetDateTime(6) : default,
+                });
+            }
+        }
+
+        var orderlines = _orderlineRepository.GetOrderlinesByOrderIds(orders.Select(x => x.OrderID).ToList());
+        foreach (var order in orders)
+        {
+            order.Orderlines.AddRange(orderlines.Where(x => x.OrderID == order.OrderID).SelectMany(ToOrderlines));
+            // The current course is the first one with unfinished lines; lines of no course are
+            // always current.
+            var open = order.Orderlines.Where(x => x.Status < OrderOrderlineStatus.Completed).Select(x => x.OrderlineRuleset.Priority).ToList();
+            order.CurrentStep = open.Count > 0 ? open.Min() : Priority.Other;
+            order.ActiveOrderlineRule = order.Orderlines.Where(x => x.OrderlineRuleset.Priority <= order.CurrentStep)
+                .Select(x => x.OrderlineRuleId).DefaultIfEmpty().Max();
+        }
+        return orders.Where(x => x.Orderlines.Count > 0).ToList();
+    }
+
+    /// <summary>
+    /// One model per stage that holds a count; what the POS counts beyond the recorded stages is
+    /// newly received.
+    /// </summary>
+    private static IEnumerable<OrderlineModel> ToOrderlines(OrderlineDTO dto)
+    {
+        var rule = GlobalVariables.OrderlineRules.FirstOrDefault(x => x.ID == dto.OrderlineRuleID)
+                   ?? new OrderlineRuleModel { ID = dto.OrderlineRuleID ?? 0, Name = dto.OrderlineRuleName, Priority = Priority.Other };
+        var stages = new Dictionary<OrderOrderlineStatus, decimal>
+        {
+            [OrderOrderlineStatus.Received] = dto.ReceivedCount ?? 0,
+            [OrderOrderlineStatus.InMaking] = dto.InMakingCount ?? 0,
+            [OrderOrderlineStatus.Awaiting] = dto.AwaitingCount ?? 0,
+            [OrderOrderlineStatus.Completed] = dto.CompletedCount ?? 0,
+            [OrderOrderlineStatus.Claimed] = dto.ClaimedCount ?? 0,
+            [OrderOrderlineStatus.Canceled] = dto.CanceledCount ?? 0,
+        };
+        stages[OrderOrderlineStatus.Received] += dto.Count - stages.Values.Sum();
+
+        foreach (var (status, count) in stages.Where(x => x.Value > 0))
+        {
+            yield return new OrderlineModel
+            {
+                OrderID = dto.OrderID,
+                OrderlineID = dto.OrderlineID,
+                Status = status,
+                Count = count,
+                CountCompleted = status >= OrderOrderlineStatus.Completed ? count : 0,
+                Description = dto.Description,
+                ArticleNo = dto.ArticleNo,
+                Alternatives = dto.Info.Split('\n').Select(x => x.Trim()).Where(x => x.Length > 0).ToList(),
+                RowVersion = dto.RowVersion,
+                OrderlineRuleset = rule,
+                OrderlineReceivedTimeStamp = dto.ReceivedTimestamp ?? DateTime.Now,
+                OrderlineCompletedTimeStamp = status == OrderOrderlineStatus.Completed ? dto.CompletedTimestamp : null,
+                OrderlineClaimedTimeStamp = dto.ClaimedTimestamp,
+            };
+        }
+    }
+
+    /// <summary>
+    /// New orders join the list on the UI thread with their lines merged in; known orders get their
+    /// lines merged; orders gone from the POS are cancelled, and RemoveOrders takes them away.
+    /// </summary>
+    public void PatchOrders(List<OrderModel> dbOrders, BindingList<OrderModel> orderList, SynchronizationContext? uiContext)
+    {
+        foreach (var dbOrder in dbOrders)
+        {
+            var order = orderList.FirstOrDefault(x => x.OrderID == dbOrder.OrderID);
+            if (order == null)
+            {
+                var orderlines = dbOrder.Orderlines;
+                dbOrder.Orderlines = new BindingList<OrderlineModel>();
+                KitchenComHandler.UpdateOrderlines(orderlines, dbOrder.Orderlines);
+                uiContext!.Send(_ => orderList.Add(dbOrder), null);
+                DBQueries.OrderStatusRecord(dbOrder);
+                continue;
+            }
+            order.CurrentStep = dbOrder.CurrentStep;
+            order.ActiveOrderlineRule = dbOrder.ActiveOrderlineRule;
+            KitchenComHandler.UpdateOrderlines(dbOrder.Orderlines, order.Orderlines);
+        }
+
+        foreach (var gone in orderList.Where(x => dbOrders.All(y => y.OrderID != x.OrderID)).ToList())
+        {
+            uiContext!.Send(_ => gone.Status = OrderOrderlineStatus.Canceled, null);
+        }
+    }
+}
