@@ -33,7 +33,9 @@ namespace ServiceReferences {
 
         private static System.ServiceModel.Channels.Binding GetBindingForEndpoint(EndpointConfiguration endpointConfiguration) {
             var encoding = new System.ServiceModel.Channels.TextMessageEncodingBindingElement(
-                endpointConfiguration == EndpointConfiguration.SMSSoap12 ? System.ServiceModel.Channels.MessageVersion.Soap12 : System.ServiceModel.Channels.MessageVersion.Soap11,
+                endpointConfiguration == EndpointConfiguration.SMSSoap12
+                    ? System.ServiceModel.Channels.MessageVersion.CreateVersion(System.ServiceModel.EnvelopeVersion.Soap12, System.ServiceModel.Channels.AddressingVersion.None)
+                    : System.ServiceModel.Channels.MessageVersion.Soap11,
                 System.Text.Encoding.UTF8);
             return new System.ServiceModel.Channels.CustomBinding(encoding, new System.ServiceModel.Channels.HttpTransportBindingElement());
         }
