@@ -24,13 +24,14 @@ public class BackofficeView : Form
             grid.RowHeadersVisible = false;
             grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
         }
-        _articlesDGV.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.AllCells;
         _articlesDGV.Columns.Add(new DataGridViewColumn(new WrappingTextCellTableRef()) { DataPropertyName = "Name", HeaderText = "Vare" });
         _articlesDGV.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "CountFormatted", HeaderText = "Antall" });
-        var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 600 };
-        split.Panel1.Controls.Add(_articlesDGV);
-        split.Panel2.Controls.Add(_employeesDGV);
-        Controls.Add(split);
+        var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2 };
+        layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
+        layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
+        layout.Controls.Add(_articlesDGV, 0, 0);
+        layout.Controls.Add(_employeesDGV, 1, 0);
+        Controls.Add(layout);
         _refreshTimer.Tick += (_, _) => RefreshView();
         Load += (_, _) =>
         {
@@ -43,6 +44,12 @@ public class BackofficeView : Form
     private void RefreshView()
     {
         _articlesDGV.DataSource = BuildArticleOverview(KitchenComHandler.OrderList.ToList());
+        // Mono asks a cell for its size without a width, which WrappingTextCellTableRef leaves to
+        // the plain cell, so each row gets a line for the name and one for each table here.
+        foreach (DataGridViewRow row in _articlesDGV.Rows)
+        {
+            row.Height = (((ArticleOverviewModel)row.DataBoundItem).TableNos.Count + 1) * _articlesDGV.Font.Height + 8;
+        }
         _employeesDGV.DataSource = KitchenComHandler.EmployeeList.ToList();
     }
 
