@@ -103,7 +103,11 @@ public class StartupAndLicenceTests
         Logger.Start();
         Logger.GeneralLogger(marker);
         Logger.ExceptionLogger(marker, new InvalidOperationException("boom"));
-        string Read(string kind) => File.ReadAllText(Path.Combine(logs, $"{DateTime.Now:dd-MM-yyyy} {kind}.txt"));
+        string Read(string kind)
+        {
+            var file = Path.Combine(logs, $"{DateTime.Now:dd-MM-yyyy} {kind}.txt");
+            return File.Exists(file) ? File.ReadAllText(file) : string.Empty;
+        }
         for (int i = 0; i < 50 && !Read("ExceptionsLog").Contains(marker); i++) Thread.Sleep(100);
         Assert.Contains(marker, Read("GeneralLog"));
         Assert.Contains("InvalidOperationException: boom", Read("ExceptionsLog"));
