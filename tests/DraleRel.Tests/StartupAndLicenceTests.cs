@@ -31,13 +31,17 @@ public class StartupAndLicenceTests
         Assert.Equal(FormWindowState.Maximized, maximized.WindowState);
 
         form.Show();
-        form.Location = new Point(100, 120);
+        // A place no earlier run has saved, so only this run's save can bring it back.
+        var place = new Point(100 + Environment.TickCount % 300, 120);
+        form.Location = place;
         form.Size = new Size(700, 500);
         CallPrivate(typeof(AppContext), "Form_FormClosed", context, form, new FormClosedEventArgs(CloseReason.UserClosing));
+        // What the next start reads: the settings loaded again from disk.
+        Settings.Default.Reload();
         ScreenSetupHandler.ScreenListDeAndSerialize(false);
 
         var saved = ScreenSetupHandler.ScreenList[0];
-        Assert.Equal((new Point(100, 120), new Size(700, 500), FormWindowState.Normal), (saved.ScreenLocation, saved.ScreenSize, saved.ScreenWindowState));
+        Assert.Equal((place, new Size(700, 500), FormWindowState.Normal), (saved.ScreenLocation, saved.ScreenSize, saved.ScreenWindowState));
         Assert.Equal(ScreenTypes.WaiterScreen, ScreenSetupHandler.ScreenList[1].ScreenType);
     }
 
