@@ -125,6 +125,7 @@ public sealed class SqlDataReader : IDisposable
     public bool Read() => _set != null && ++_row < _set.Rows.Count;
     public object GetValue(int i) => _set!.Rows[_row][i];
     public bool IsDBNull(int i) => GetValue(i) is DBNull;
+    public bool GetBoolean(int i) => Convert.ToBoolean(GetValue(i), CultureInfo.InvariantCulture);
     public int GetInt32(int i) => Convert.ToInt32(GetValue(i), CultureInfo.InvariantCulture);
     public decimal GetDecimal(int i) => Convert.ToDecimal(GetValue(i), CultureInfo.InvariantCulture);
     public string GetString(int i) => Convert.ToString(GetValue(i), CultureInfo.InvariantCulture)!;

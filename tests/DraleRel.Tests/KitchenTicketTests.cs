@@ -28,7 +28,7 @@ public class KitchenTicketTests
         Raise(bong.OrderRefBtn, "OnMouseDown", new MouseEventArgs(button, 1, 5, 5, 0));
 
     private static string Stages(int orderlineId) => (string)Sql(
-        $"SELECT ReceivedCount || ',' || InMakingCount || ',' || AwaitingCount || ',' || CompletedCount || ',' || ClaimedCount FROM zKitchenAppOrderlinesStatus WHERE OrderlineRef = {orderlineId}")!;
+        "SELECT ReceivedCount || ',' || InMakingCount || ',' || AwaitingCount || ',' || CompletedCount || ',' || ClaimedCount FROM zKitchenAppOrderlinesStatus WHERE OrderlineRef = @p0", orderlineId)!;
 
     [Fact]
     public void Clicks_move_line_stages_record_them_and_the_order_status_follows()

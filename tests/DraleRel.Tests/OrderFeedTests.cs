@@ -44,6 +44,49 @@ public class OrderFeedTests
     }
 
     [Fact]
+    public void A_count_change_on_a_line_split_over_stages_reaches_its_received_stage()
+    {
+        PollFeed();
+        Sql("UPDATE zKitchenAppOrderlinesStatus SET ReceivedCount = 0, InMakingCount = 1 WHERE OrderlineRef = @p0", 6);
+        PollFeed();
+        Sql("UPDATE OrderLines SET Count = 2 WHERE OrderlineID = @p0", 6);
+        PollFeed();
+        Sql("UPDATE OrderLines SET Count = 3 WHERE OrderlineID = @p0", 6);
+        PollFeed();
+
+        Assert.Equal(new[] { (OrderOrderlineStatus.Received, 2m), (OrderOrderlineStatus.InMaking, 1m) },
+            Order(3).Orderlines.Select(x => (x.Status, x.Count)).OrderBy(x => x.Status));
+        Assert.Equal("2,1", Sql("SELECT ReceivedCount || ',' || InMakingCount FROM zKitchenAppOrderlinesStatus WHERE OrderlineRef = @p0", 6));
+    }
+
+    [Fact]
+    public void What_another_station_records_is_taken_up_and_a_claimed_table_order_stays_until_the_POS_closes_it()
+    {
+        PollFeed();
+        // A change this station has made and not yet written stays.
+        Order(3).Status = OrderOrderlineStatus.InMaking;
+        PollFeed();
+        Assert.Equal(OrderOrderlineStatus.InMaking, Order(3).Status);
+        // The counter station: order 12 is ready, then claimed; Bord 4 (a table order) is claimed.
+        DBQueries.OrderStatusRecord(new OrderModel { OrderID = 1, Status = OrderOrderlineStatus.Completed });
+        DBQueries.OrderStatusRecord(new OrderModel { OrderID = 2, Status = OrderOrderlineStatus.Claimed });
+        Sql("UPDATE zKitchenAppOrderlinesStatus SET ClaimedCount = ReceivedCount, ReceivedCount = 0 WHERE OrderlineRef IN (@p0, @p1, @p2)", 3, 4, 5);
+        PollFeed();
+        Assert.Equal(OrderOrderlineStatus.Completed, Order(1).Status);
+
+        DBQueries.OrderStatusRecord(new OrderModel { OrderID = 1, Status = OrderOrderlineStatus.Claimed });
+        PollFeed();
+        CallPrivate(typeof(KitchenComHandler), "RemoveOrders", null);
+        Assert.DoesNotContain(KitchenComHandler.OrderList, x => x.OrderID == 1);
+        Assert.Equal(OrderOrderlineStatus.Claimed, Order(2).Status);
+
+        Sql("UPDATE Orders SET Closed = 1 WHERE OrderID = @p0", 2);
+        PollFeed();
+        CallPrivate(typeof(KitchenComHandler), "RemoveOrders", null);
+        Assert.DoesNotContain(KitchenComHandler.OrderList, x => x.OrderID == 2);
+    }
+
+    [Fact]
     public async Task Orderline_status_moves_counts_between_stages_and_never_below_zero()
     {
         var line = new OrderlineModel { OrderlineID = 3, Count = 2, Status = OrderOrderlineStatus.Received };
@@ -126,6 +169,11 @@ public class OrderFeedTests
         Assert.Equal(new[] { 1, 2, 3 }, rules.Select(x => x.ID));
         Assert.Equal((false, 25, 4), (rules[1].Include, rules[1].KitchenEstimatedTime, rules[1].WaiterEstimatedTime));
         Assert.Equal((true, Priority.First), (rules[0].Include, rules[0].Priority));
+        // Lines of the left-out mains are not shown: order 12 has nothing else for the kitchen.
+        GlobalVariables.InitOrderlineRules();
+        PollFeed();
+        Assert.Equal(new[] { 3, 5 }, Order(2).Orderlines.Select(x => x.OrderlineID));
+        Assert.DoesNotContain(KitchenComHandler.OrderList, x => x.OrderID == 1);
 
         rules[2].SortOrder = 7;
         service.SaveOrderlineRules(rules);

@@ -39,6 +39,7 @@ internal static class TestSupport
         Settings.Default.CustomerSMSEnabled = false;
         Settings.Default.PucksEnabled = false;
         Settings.Default.StartCollapsed = false;
+        Settings.Default.OrderlineRuleSettings = string.Empty;
         KitchenComHandler.UIThread = new InlineContext();
         KitchenComHandler.OrderList.Clear();
         KitchenComHandler.MessageList.Clear();
@@ -56,11 +57,15 @@ internal static class TestSupport
 
     public static OrderModel Order(int orderId) => KitchenComHandler.OrderList.Single(x => x.OrderID == orderId);
 
-    public static object? Sql(string sql)
+    /// <summary>
+    /// Runs SQL whose values are handed in as @p0, @p1 and so on.
+    /// </summary>
+    public static object? Sql(string sql, params object[] values)
     {
         using var connection = new SqlConnection(DBConnections.GetConString());
         connection.Open();
         using var command = new SqlCommand(sql, connection);
+        for (var i = 0; i < values.Length; i++) command.Parameters.AddWithValue($"@p{i}", values[i]);
         return command.ExecuteScalar();
     }
 

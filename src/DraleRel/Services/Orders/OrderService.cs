@@ -23,17 +23,22 @@ public class OrderService
         using (var connection = new SqlConnection(DBConnections.GetConString()))
         {
             connection.Open();
-            // Orders the kitchen has finished with (claimed or cancelled) are not read again.
+            // Orders the kitchen has finished with are not read again: cancelled ones, and claimed
+            // ones of the order types that RemoveOrders takes away once claimed (1 and 3).
             using var command = new SqlCommand(
                 "SELECT o.OrderID, o.OrderRef, o.OrderType, o.DeliveryPhone, s.Status, s.Notified, s.ActionTimeStamp " +
                 "FROM Orders o LEFT JOIN zKitchenAppOrdersStatus s ON s.OrderRef = o.OrderID " +
-                "WHERE o.Closed = @Closed AND (s.Status IS NULL OR s.Status < @Claimed)", connection);
+                "WHERE o.Closed = @Closed AND (s.Status IS NULL OR s.Status < @Claimed " +
+                "OR (s.Status = @Claimed AND o.OrderType <> @RemovedWhenClaimed1 AND o.OrderType <> @RemovedWhenClaimed3))", connection);
             command.Parameters.Add("@Closed", SqlDbType.Bit).Value = false;
             command.Parameters.Add("@Claimed", SqlDbType.Int).Value = OrderOrderlineStatus.Claimed;
+            command.Parameters.Add("@RemovedWhenClaimed1", SqlDbType.Int).Value = 1;
+            command.Parameters.Add("@RemovedWhenClaimed3", SqlDbType.Int).Value = 3;
             using var reader = command.ExecuteReader();
             while (reader.Read())
             {
                 var status = reader.IsDBNull(4) ? OrderOrderlineStatus.Received : (OrderOrderlineStatus)reader.GetInt32(4);
+                var notified = !reader.IsDBNull(5) && reader.GetBoolean(5);
                 orders.Add(new OrderModel
                 {
                     OrderID = reader.GetInt32(0),
@@ -41,7 +46,8 @@ public class OrderService
                     OrderType = reader.GetInt32(2),
                     DeliveryPhone = reader.IsDBNull(3) ? null : reader.GetString(3),
                     Status = status,
-                    NotifiedFinishedOrder = !reader.IsDBNull(5) && reader.GetInt32(5) == 1,
+                    NotifiedFinishedOrder = notified,
+                    LastRead = (status, notified),
                     CompletedTimeStamp = status == OrderOrderlineStatus.Completed && !reader.IsDBNull(6) ? reader.GetDateTime(6) : default,
                 });
             }
@@ -69,6 +75,8 @@ public class OrderService
     {
         var rule = GlobalVariables.OrderlineRules.FirstOrDefault(x => x.ID == dto.OrderlineRuleID)
                    ?? new OrderlineRuleModel { ID = dto.OrderlineRuleID ?? 0, Name = dto.OrderlineRuleName, Priority = Priority.Other };
+        // Lines of a rule that the saved rule settings leave out are not shown.
+        if (!rule.Include) yield break;
         var stages = new Dictionary<OrderOrderlineStatus, decimal>
         {
             [OrderOrderlineStatus.Received] = dto.ReceivedCount ?? 0,
@@ -103,7 +111,8 @@ public class OrderService
 
     /// <summary>
     /// New orders join the list on the UI thread with their lines merged in; known orders get their
-    /// lines merged; orders gone from the POS are cancelled, and RemoveOrders takes them away.
+    /// lines merged, and their status, notice and completion time once a station has changed them
+    /// since the last read; orders gone from the POS are cancelled, and RemoveOrders takes them away.
     /// </summary>
     public void PatchOrders(List<OrderModel> dbOrders, BindingList<OrderModel> orderList, SynchronizationContext? uiContext)
     {
@@ -122,6 +131,15 @@ public class OrderService
             order.CurrentStep = dbOrder.CurrentStep;
             order.ActiveOrderlineRule = dbOrder.ActiveOrderlineRule;
             KitchenComHandler.UpdateOrderlines(dbOrder.Orderlines, order.Orderlines);
+            // A row that still holds what the last read found brings nothing new, so a change this
+            // station has made and not yet written stays.
+            if (dbOrder.LastRead != order.LastRead)
+            {
+                order.LastRead = dbOrder.LastRead;
+                order.NotifiedFinishedOrder = dbOrder.NotifiedFinishedOrder;
+                order.CompletedTimeStamp = dbOrder.CompletedTimeStamp;
+                uiContext!.Send(_ => order.Status = dbOrder.Status, null);
+            }
         }
 
         foreach (var gone in orderList.Where(x => dbOrders.All(y => y.OrderID != x.OrderID)).ToList())
