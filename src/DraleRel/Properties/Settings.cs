@@ -16,7 +16,7 @@ namespace DraleRel.Properties {
         /// The per-user file the settings are saved to and read back from, one for each copy of the
         /// program: ~/.local/share/DraleRel/(hash of the exe's config path)/user.config.
         /// </summary>
-        private static string UserConfigPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DraleRel",
+        private static readonly string UserConfigPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DraleRel",
             string.Concat(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)).Select(x => x.ToString("x2"))), "user.config");
 
         /// <summary>
