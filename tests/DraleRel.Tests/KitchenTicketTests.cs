@@ -165,9 +165,12 @@ public class KitchenTicketTests
 
         CallPrivate(typeof(KitchenComHandler), "UpdateDisplayTimer", null);
         Assert.Equal((OrderOrderlineStatus.Claimed, OrderOrderlineStatus.Claimed), (order.Status, burger.Status));
+        // The feed reads between the claim and RemoveOrders, and no longer finds the claimed order.
+        PollFeed();
         CallPrivate(typeof(KitchenComHandler), "RemoveOrders", null);
 
         Assert.DoesNotContain(order, KitchenComHandler.OrderList);
+        Assert.Equal(OrderOrderlineStatus.Claimed, order.Status);
         Assert.Equal(4, Sql("SELECT Status FROM zKitchenAppOrdersStatus WHERE OrderRef = 1"));
         Assert.Equal(2, Sql("SELECT ClaimedCount FROM zKitchenAppOrderlinesStatus WHERE OrderlineRef = 1"));
         PollFeed();

@@ -456,7 +456,7 @@ namespace DraleRel.Handlers
                 // here.
                 if (item.Orderlines.All(x => x.Status >= OrderOrderlineStatus.Claimed))
                 {
-                    if (item.Status < OrderOrderlineStatus.Claimed)
+                    if (item.Status != OrderOrderlineStatus.Claimed)
                     {
                         item.Status = OrderOrderlineStatus.Claimed;
                         DraleRel.DBUtilities.DBQueries.OrderStatusRecord(item!);

@@ -112,7 +112,8 @@ public class OrderService
     /// <summary>
     /// New orders join the list on the UI thread with their lines merged in; known orders get their
     /// lines merged, and their status, notice and completion time once a station has changed them
-    /// since the last read; orders gone from the POS are cancelled, and RemoveOrders takes them away.
+    /// since the last read; orders gone from the POS are cancelled, and RemoveOrders takes them away,
+    /// but for one the last read found claimed (a table order), which leaves at once.
     /// </summary>
     public void PatchOrders(List<OrderModel> dbOrders, BindingList<OrderModel> orderList, SynchronizationContext? uiContext)
     {
@@ -144,7 +145,10 @@ public class OrderService
 
         foreach (var gone in orderList.Where(x => dbOrders.All(y => y.OrderID != x.OrderID)).ToList())
         {
-            uiContext!.Send(_ => gone.Status = OrderOrderlineStatus.Canceled, null);
+            if (gone.LastRead.Status == OrderOrderlineStatus.Claimed)
+                uiContext!.Send(_ => orderList.Remove(gone), null);
+            else
+                uiContext!.Send(_ => gone.Status = OrderOrderlineStatus.Canceled, null);
         }
     }
 }
