@@ -67,6 +67,16 @@ public class KitchenTicketTests
         // A row click reopens a completed line, and the order with it.
         ClickRow(bong, 5);
         Assert.Equal(OrderOrderlineStatus.InMaking, order.Status);
+
+        // A right click claims the completed lines, and the order with them; a later click on the
+        // reference leaves the order claimed.
+        ClickRow(bong, 5);
+        Settings.Default.EnableKitchenCompleteOrder = true;
+        ClickReference(bong, MouseButtons.Right);
+        CallPrivate(typeof(KitchenComHandler), "RemoveOrders", null);
+        ClickReference(bong);
+        Assert.Equal(OrderOrderlineStatus.Claimed, order.Status);
+        Assert.Equal(4, Sql("SELECT Status FROM zKitchenAppOrdersStatus WHERE OrderRef = 2"));
     }
 
     [Fact]
@@ -184,11 +194,16 @@ public class KitchenTicketTests
         Settings.Default.ManualSMSSending = true;
         using var form = Show(Ticket(Order(1)));
         var bong = form.Controls.OfType<KitchenBong>().Single();
+        int height = bong.Height;
 
         ClickRow(bong, 1);
         Assert.False(bong.OrderInfoTLP.Visible);
+        Assert.Equal(height, bong.Height);
         ClickRow(bong, 1);
         Assert.True(bong.OrderInfoTLP.Visible);
         Assert.Equal(40, bong.OrderInfoTLP.RowStyles[1].Height);
+        // The order stays completed, so a click on its reference leaves the button row as it is.
+        ClickReference(bong);
+        Assert.Equal((40, height + 40), (bong.OrderInfoTLP.Height, bong.Height));
     }
 }

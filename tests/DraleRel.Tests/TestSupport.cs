@@ -39,6 +39,7 @@ internal static class TestSupport
         Settings.Default.CustomerSMSEnabled = false;
         Settings.Default.PucksEnabled = false;
         Settings.Default.StartCollapsed = false;
+        Settings.Default.EnableKitchenCompleteOrder = false;
         Settings.Default.OrderlineRuleSettings = string.Empty;
         KitchenComHandler.UIThread = new InlineContext();
         KitchenComHandler.OrderList.Clear();

@@ -257,10 +257,10 @@ namespace DraleRel.Controls
         private async Task CheckOrderStatusAsync()
         {
             // An order with no lines counts as complete here. The completion time is set only when
-            // the order first becomes Completed.
+            // the order first becomes Completed; an order already Claimed stays Claimed.
             if (Order.Orderlines.All(x => x.Status >= OrderOrderlineStatus.Completed))
             {
-                if (Order.Status != OrderOrderlineStatus.Completed)
+                if (Order.Status < OrderOrderlineStatus.Completed)
                 {
                     Order.Status = OrderOrderlineStatus.Completed;
                     Order.CompletedTimeStamp = DateTime.Now;
@@ -283,7 +283,11 @@ namespace DraleRel.Controls
         private void ToggleSMSBtn(bool show)
         {
             // The extra 40 px for the button row is added to both the info panel and the ticket,
-            // and removed again on hide.
+            // and removed again on hide; a call that leaves the row as it is changes nothing.
+            if (OrderInfoTLP.RowStyles[1].Height == (show ? 40 : 0))
+            {
+                return;
+            }
             if (show)
             {
                 OrderInfoTLP.RowStyles[1].Height = 40;
