@@ -185,6 +185,20 @@ public class KitchenTicketTests
         Assert.Equal(2, Sql("SELECT ClaimedCount FROM zKitchenAppOrderlinesStatus WHERE OrderlineRef = 1"));
         PollFeed();
         Assert.DoesNotContain(KitchenComHandler.OrderList, x => x.OrderID == 1);
+
+        // An order that times out before the display worker reaches it is claimed on the UI thread.
+        var takeaway = Order(3);
+        var pizza = takeaway.Orderlines[0];
+        pizza.Status = OrderOrderlineStatus.Completed;
+        takeaway.Status = OrderOrderlineStatus.Completed;
+        takeaway.CompletedTimeStamp = DateTime.Now.AddSeconds(-5);
+        var ui = new QueuedContext();
+        KitchenComHandler.UIThread = ui;
+        bool? claimedOnUIThread = null;
+        pizza.PropertyChanged += (_, _) => claimedOnUIThread = ui.InSend;
+        CallPrivate(typeof(KitchenComHandler), "RemoveOrders", null);
+        Assert.Equal((OrderOrderlineStatus.Claimed, true), (pizza.Status, claimedOnUIThread));
+        Assert.DoesNotContain(takeaway, KitchenComHandler.OrderList);
     }
 
     [Fact]

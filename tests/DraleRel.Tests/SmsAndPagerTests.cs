@@ -64,6 +64,24 @@ public class SmsAndPagerTests
     }
 
     [Fact]
+    public void An_order_that_leaves_claimed_gets_its_sms_and_a_cancelled_one_none()
+    {
+        using var service = StartSmsService(100);
+        Settings.Default.CustomerSMSEnabled = true;
+        Sql("UPDATE Orders SET DeliveryPhone = @p0 WHERE OrderID = @p1", "98765432", 3);
+        PollFeed();
+        // Order 12 is closed in the POS and leaves cancelled; takeaway 14 is claimed.
+        Sql("UPDATE Orders SET Closed = 1 WHERE OrderID = @p0", 1);
+        PollFeed();
+        foreach (var line in Order(3).Orderlines) line.Status = OrderOrderlineStatus.Claimed;
+        CallPrivate(typeof(KitchenComHandler), "RemoveOrders", null);
+
+        for (int i = 0; i < 100 && service.Sent.Count == 0; i++) Thread.Sleep(100);
+        Thread.Sleep(500);
+        Assert.Equal(new[] { "98765432: Ordre 14 (3) er klar" }, service.Sent);
+    }
+
+    [Fact]
     public void A_claimed_order_with_a_numeric_reference_calls_its_pager_once()
     {
         PollFeed();

@@ -17,6 +17,36 @@ internal sealed class InlineContext : SynchronizationContext
     public override void Post(SendOrPostCallback d, object? state) => d(state);
 }
 
+/// <summary>
+/// Stands for the UI thread: what is sent runs at once and is marked as run there, and what is
+/// posted waits for RunPosted.
+/// </summary>
+internal sealed class QueuedContext : SynchronizationContext
+{
+    private readonly Queue<(SendOrPostCallback Callback, object? State)> _posted = new();
+
+    public bool InSend { get; private set; }
+
+    public override void Send(SendOrPostCallback d, object? state)
+    {
+        var outer = InSend;
+        InSend = true;
+        d(state);
+        InSend = outer;
+    }
+
+    public override void Post(SendOrPostCallback d, object? state) => _posted.Enqueue((d, state));
+
+    public void RunPosted()
+    {
+        while (_posted.Count > 0)
+        {
+            var (callback, state) = _posted.Dequeue();
+            callback(state);
+        }
+    }
+}
+
 internal static class TestSupport
 {
     public static readonly string Root = FindRoot();

@@ -439,12 +439,13 @@ namespace DraleRel.Handlers
                 {
                     if (item.CompletedTimeStamp.AddSeconds(Properties.Settings.Default.RemoveOrdersWhenWithoutWaiterscreenTimerInSec > 0 ? Properties.Settings.Default.RemoveOrdersWhenWithoutWaiterscreenTimerInSec : 8) < DateTime.Now)
                     {
-                        item.Status = OrderOrderlineStatus.Claimed;
+                        // The bound order and lines change on the UI thread, as in ProcessCompletedOrders.
+                        UIThread.Send(_ => item.Status = OrderOrderlineStatus.Claimed, null);
                         DraleRel.DBUtilities.DBQueries.OrderStatusRecord(item!);
                         foreach (var orderLine in item.Orderlines)
                         {
                             var oldOrderlineStatus = orderLine.Status;
-                            orderLine.Status = OrderOrderlineStatus.Claimed;
+                            UIThread.Send(_ => orderLine.Status = OrderOrderlineStatus.Claimed, null);
                             DraleRel.DBUtilities.DBQueries.OrderlinesStatusUpdate(orderLine, oldOrderlineStatus);
                         }
 
@@ -488,7 +489,8 @@ namespace DraleRel.Handlers
                     foreach (var orderLine in order.Orderlines)
                     {
                         var oldOrderlineStatus = orderLine.Status;
-                        orderLine.Status = OrderOrderlineStatus.Canceled;
+                        // The ticket stays bound until the screen's next refresh.
+                        UIThread.Send(_ => orderLine.Status = OrderOrderlineStatus.Canceled, null);
                         DraleRel.DBUtilities.DBQueries.OrderlinesStatusUpdate(orderLine, oldOrderlineStatus);
                     }
                 }
@@ -503,9 +505,9 @@ namespace DraleRel.Handlers
                     DraleRel.DBUtilities.DBQueries.OrderStatusRecord(order);
                 }
 
-                // Automatic text messages are skipped when manual sending is on or no password is
-                // set.
-                if (Properties.Settings.Default.CustomerSMSEnabled && !string.IsNullOrWhiteSpace(Properties.Settings.Default.CustomerSMSPassword) && !order.NotifiedFinishedOrder && !Properties.Settings.Default.ManualSMSSending)
+                // Automatic text messages go to claimed orders only, and are skipped when manual
+                // sending is on or no password is set.
+                if (order.Status == OrderOrderlineStatus.Claimed && Properties.Settings.Default.CustomerSMSEnabled && !string.IsNullOrWhiteSpace(Properties.Settings.Default.CustomerSMSPassword) && !order.NotifiedFinishedOrder && !Properties.Settings.Default.ManualSMSSending)
                 {
                     if (!string.IsNullOrWhiteSpace(order.DeliveryPhone))
                     {
