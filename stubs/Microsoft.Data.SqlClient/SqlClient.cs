@@ -5,7 +5,7 @@
 // DraleRel's T-SQL is run unchanged; what it uses is translated: BEGIN TRANSACTION … COMMIT, GETDATE(),
 // DATEADD(unit, n, …), N'…', INFORMATION_SCHEMA.TABLES, IF/ELSE with BEGIN … END blocks, IF EXISTS (…),
 // IF (…) > 0, @@ROWCOUNT, and INT IDENTITY(1,1) PRIMARY KEY in a schema. As on SQL Server, a reader
-// yields the first result set the script produces.
+// yields the first result set the script produces, and NextResult moves on to the next.
 using System.Data;
 using System.Globalization;
 using System.Text.RegularExpressions;
@@ -82,7 +82,7 @@ public sealed class SqlCommand : IDisposable
     public string CommandText { get; set; }
     public SqlParameterCollection Parameters { get; } = new();
 
-    public SqlDataReader ExecuteReader() => new(Run().Result);
+    public SqlDataReader ExecuteReader() => new(Run().Results);
 
     public int ExecuteNonQuery() => Run().RowsAffected;
 
@@ -116,14 +116,26 @@ public sealed class SqlCommand : IDisposable
 
 public sealed class SqlDataReader : IDisposable
 {
-    private readonly ResultSet? _set;
+    private readonly List<ResultSet> _sets;
+    private int _index;
     private int _row = -1;
 
-    internal SqlDataReader(ResultSet? set) => _set = set;
+    internal SqlDataReader(List<ResultSet> sets) => _sets = sets;
 
-    public int FieldCount => _set?.Columns ?? 0;
-    public bool Read() => _set != null && ++_row < _set.Rows.Count;
-    public object GetValue(int i) => _set!.Rows[_row][i];
+    private ResultSet? Current => _index < _sets.Count ? _sets[_index] : null;
+
+    public int FieldCount => Current?.Columns ?? 0;
+    public bool Read() => Current != null && ++_row < Current.Rows.Count;
+
+    public bool NextResult()
+    {
+        if (_index + 1 >= _sets.Count) return false;
+        _index++;
+        _row = -1;
+        return true;
+    }
+
+    public object GetValue(int i) => Current!.Rows[_row][i];
     public bool IsDBNull(int i) => GetValue(i) is DBNull;
     public bool GetBoolean(int i) => Convert.ToBoolean(GetValue(i), CultureInfo.InvariantCulture);
     public int GetInt32(int i) => Convert.ToInt32(GetValue(i), CultureInfo.InvariantCulture);
@@ -171,7 +183,8 @@ internal sealed class ScriptRun
             .Where(m => !char.IsWhiteSpace(m.Value[0]) && !m.Value.StartsWith("--")).ToList();
     }
 
-    public ResultSet? Result { get; private set; }
+    public List<ResultSet> Results { get; } = new();
+    public ResultSet? Result => Results.FirstOrDefault();
     public int RowsAffected { get; private set; } = -1;
 
     public void Execute()
@@ -269,7 +282,7 @@ internal sealed class ScriptRun
                     set.Rows.Add(row);
                 }
             }
-            Result ??= set;
+            Results.Add(set);
             _rowCount = set.Rows.Count;
             return;
         }

@@ -136,6 +136,10 @@ public class OrderFeedTests
         Assert.False(clocked.Single(x => x.Name == "Ola").Active);
         Assert.NotNull(clocked.Single(x => x.Name == "Ola").StopTime);
 
+        // Someone is clocked in, but no one listed is employed: everyone active is listed.
+        Sql("UPDATE Employees SET EmploymentStatus = @p0", 1);
+        Assert.Equal(2, repository.GetEmployeesRaw().Count);
+
         // With no one clocked in during the last month, everyone active is listed.
         Sql("UPDATE TimeRegistrations SET StopTime = StartTime");
         Assert.All(repository.GetEmployeesRaw(), x => Assert.True(x.Active && x.StartTime == default));

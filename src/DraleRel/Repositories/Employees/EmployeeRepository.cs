@@ -72,7 +72,9 @@ namespace DraleRel.Repositories.Employees
                     using (var command = new Microsoft.Data.SqlClient.SqlCommand(sql, connection))
                     using (var reader = command.ExecuteReader())
                     {
-                        while (reader.Read())
+                        // When the time-registration query matches no employee, its empty result
+                        // set comes before the fallback list, so the reader moves on to that one.
+                        while (reader.Read() || (reader.NextResult() && reader.Read()))
                         {
                             var model = new EmployeeModel
                             {
