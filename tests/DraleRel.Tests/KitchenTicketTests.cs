@@ -127,6 +127,19 @@ public class KitchenTicketTests
         Raise(bong.OrderlinesDGV, "OnCellMouseUp", new DataGridViewCellMouseEventArgs(1, mains.Index, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
         Assert.True(Row(bong, 4).Visible);
         Assert.Equal(OrderOrderlineStatus.Received, order.Orderlines.Single(x => x.OrderlineID == 4).Status);
+
+        // A finished order's list drops a line once it is completed.
+        var finished = new GroupedBindingList(order.Orderlines, true);
+        order.Orderlines.Single(x => x.OrderlineID == 3).Status = OrderOrderlineStatus.Completed;
+        Assert.DoesNotContain(finished, x => x.OrderlineID == 3);
+
+        // A line is added and another removed before the UI thread runs what the lists posted.
+        var ui = new QueuedContext();
+        KitchenComHandler.UIThread = ui;
+        order.Orderlines.Add(new OrderlineModel { OrderID = 2, OrderlineID = 8, Description = "Kake", OrderlineRuleset = order.Orderlines[2].OrderlineRuleset });
+        order.Orderlines.RemoveAt(0);
+        ui.RunPosted();
+        Assert.Contains(grouped, x => x.OrderlineID == 8);
     }
 
     [Fact]

@@ -39,11 +39,12 @@ namespace DraleRel.Controls
             switch (e.ListChangedType)
             {
                 case ListChangedType.ItemAdded:
-                    // Handlers run later on the UI thread, so e.NewIndex is read against
-                    // OriginalList as it is at that time, not when the event was raised.
+                    // Handlers run later on the UI thread, when e.NewIndex may no longer point at
+                    // the added line, so the line is taken when the event is raised.
+                    var added = OriginalList[e.NewIndex];
                     KitchenComHandler.UIThread.Post(_ =>
                     {
-                        AddNewOrderline(e.NewIndex);
+                        AddNewOrderline(added);
                     }, null);
                     break;
                 case ListChangedType.ItemDeleted:
@@ -54,9 +55,10 @@ namespace DraleRel.Controls
                     }, null);
                     break;
                 case ListChangedType.ItemChanged:
-                    // Only a ruleset change can move a line to another priority group; other
-                    // property changes leave the grouping as it is.
-                    if (e.PropertyDescriptor?.Name == "OrderlineRuleset")
+                    // A ruleset change can move a line to another priority group, and in a finished
+                    // order a status change or a reset item can hide or show it; other property
+                    // changes leave the grouping as it is.
+                    if (e.PropertyDescriptor?.Name == "OrderlineRuleset" || (FinishedOrder && e.PropertyDescriptor?.Name is null or "Status"))
                     {
                         KitchenComHandler.UIThread.Post(_ =>
                         {
@@ -67,9 +69,8 @@ namespace DraleRel.Controls
             }
         }
 
-        private void AddNewOrderline(int index)
+        private void AddNewOrderline(OrderlineModel orderline)
         {
-            var orderline = OriginalList[index];
             if (!GroupedOrderlineDict.TryGetValue(orderline.OrderlineRuleset.Priority, out var items))
             {
                 items = [];
