@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Reflection;
 using DraleRel.DBUtilities;
 using DraleRel.Handlers;
 using DraleRel.Loggers;
@@ -41,6 +43,20 @@ public class OrderFeedTests
         Assert.DoesNotContain(Order(2).Orderlines, x => x.OrderlineID == 5);
         Assert.Equal(Priority.Second, Order(2).CurrentStep);
         Assert.Equal(OrderOrderlineStatus.Canceled, Order(3).Status);
+    }
+
+    [Fact]
+    public void A_feed_worker_that_finished_is_restarted_unless_it_was_cancelled()
+    {
+        using var retryTimer = new System.Windows.Forms.Timer();
+        typeof(KitchenComHandler).GetField("retryTimer", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, retryTimer);
+        void Finish(bool cancelled) => CallPrivate(typeof(KitchenComHandler), "Backgroundworkers_RunWorkerCompleted", null,
+            new BackgroundWorker { WorkerSupportsCancellation = true }, new RunWorkerCompletedEventArgs(null, null, cancelled));
+
+        Finish(cancelled: true);
+        Assert.False(retryTimer.Enabled);
+        Finish(cancelled: false);
+        Assert.True(retryTimer.Enabled);
     }
 
     [Fact]

@@ -118,16 +118,18 @@ namespace DraleRel.Handlers
         }
 
         /// <summary>
-        /// Every finished worker, cancelled or not, starts the retry timer. Workers are therefore
-        /// restarted unless the loop is stopped by cancellation that the restart logic also
-        /// respects.
+        /// Every worker that finished without being cancelled starts the retry timer, which restarts
+        /// it; a cancelled worker stays stopped.
         /// </summary>
         private static void Backgroundworkers_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // e.Cancelled is only true when DoWork set e.Cancel after seeing a pending
             // cancellation.
             if (e.Cancelled) //Closing down worker if we encounter continuous problems
+            {
                 (sender as BackgroundWorker).CancelAsync();
+                return;
+            }
 
             Logger.GeneralLogger("RetryTimer started");
             retryTimer.Enabled = true;
