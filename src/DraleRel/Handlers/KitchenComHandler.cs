@@ -545,8 +545,9 @@ namespace DraleRel.Handlers
                     // further along keep their status.
                     if (orderline.Status <= OrderOrderlineStatus.Received)
                     {
+                        var oldStatus = orderline.Status;
                         orderline.Status = OrderOrderlineStatus.InMaking;
-                        DraleRel.DBUtilities.DBQueries.OrderlinesStatusUpdate(orderline, OrderOrderlineStatus.Received);
+                        DraleRel.DBUtilities.DBQueries.OrderlinesStatusUpdate(orderline, oldStatus);
                     }
                 }
                 order.Status = OrderOrderlineStatus.InMaking;
@@ -714,8 +715,9 @@ namespace DraleRel.Handlers
                     }
                     else
                     {
-                        orderline.Status = OrderOrderlineStatus.Canceled;
-                        DraleRel.DBUtilities.DBQueries.OrderlinesStatusUpdate(orderline, orderline.Status);
+                        var oldStatus = orderline.Status;
+                        UIThread.Send(state => orderline.Status = OrderOrderlineStatus.Canceled, null);
+                        DraleRel.DBUtilities.DBQueries.OrderlinesStatusUpdate(orderline, oldStatus);
                     }
                 }
 
