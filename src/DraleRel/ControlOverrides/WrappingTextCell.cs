@@ -19,7 +19,7 @@ public class WrappingTextCell : DataGridViewTextBoxCell
         if (rowData?.GetType() == typeof(OrderlineHeader))
         {
             cellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            headerFont = new Font(cellStyle.Font.FontFamily, cellStyle.Font.Size + 2, FontStyle.Bold);
+            headerFont ??= new Font(cellStyle.Font.FontFamily, cellStyle.Font.Size + 2, FontStyle.Bold);
             cellStyle.Font = headerFont;
         }
 
@@ -34,7 +34,7 @@ public class WrappingTextCell : DataGridViewTextBoxCell
 
         // by unsetting Paint_ContenctForeground
         // We are calculating the row height before, so remove the flag
-        var cellPaintParts = paintParts ^ DataGridViewPaintParts.ContentForeground;
+        var cellPaintParts = paintParts & ~DataGridViewPaintParts.ContentForeground;
 
         // Background, borders and selection are painted by the base class, but its text painting
         // is left out so the description and alternatives can be drawn below.
@@ -45,7 +45,9 @@ public class WrappingTextCell : DataGridViewTextBoxCell
         // This is because the base class paints the text again
         // even when the ContentForeground flag is unset
         var contentBounds = cellBounds;
-        contentBounds.Inflate(-cellStyle.Padding.Horizontal, -cellStyle.Padding.Vertical);
+        contentBounds.Offset(cellStyle.Padding.Left, cellStyle.Padding.Top);
+        contentBounds.Width -= cellStyle.Padding.Horizontal;
+        contentBounds.Height -= cellStyle.Padding.Vertical;
         // Custom text is drawn only when wrapping is on and the padded area has positive size.
         if (contentBounds.Width > 0 &&
             contentBounds.Height > 0 &&

@@ -24,8 +24,8 @@ namespace DraleRel.Controls
             }
 
             // Prevent base content painting, but allow background/border if requested
-            var modifiedPaintParts = paintParts ^ DataGridViewPaintParts.ContentForeground;
-            // The XOR drops ContentForeground so the base still paints background, border and
+            var modifiedPaintParts = paintParts & ~DataGridViewPaintParts.ContentForeground;
+            // The mask drops ContentForeground so the base still paints background, border and
             // selection but not the formatted value, which is drawn by hand below.
             base.Paint(graphics,
                        clipBounds,
@@ -45,7 +45,7 @@ namespace DraleRel.Controls
             // padding.
             var valBounds = cellBounds;
             valBounds.Offset(borderWidths.X, borderWidths.Y);
-            valBounds.Width -= borderWidths.Y;
+            valBounds.Width -= borderWidths.Right;
             valBounds.Height -= borderWidths.Bottom;
 
             // Padding is mirrored for right-to-left grids so the text starts on the leading side.
@@ -103,9 +103,10 @@ namespace DraleRel.Controls
                                           Selected ? cellStyle.SelectionForeColor : cellStyle.ForeColor,
                                           TextFormatFlags.WordEllipsis);
 
-                    // Each entry advances by one font height; entries past the cell bottom are
-                    // clipped by the graphics bounds.
+                    // Each entry advances by one font height and the rectangle shrinks with it, so
+                    // entries past the cell bottom are not drawn.
                     valBounds.Offset(0, (int)cellStyle.Font.GetHeight(graphics));
+                    valBounds.Height -= (int)cellStyle.Font.GetHeight(graphics);
                 }
             }
         }
