@@ -17,10 +17,9 @@ public static class Logger
     public static void GeneralLogger(string message)
     {
         Directory.CreateDirectory(Path);
-        // The file name uses the time of the previous log call, and EventTime is only updated
-        // afterwards, so the first entry after midnight goes into the prior day's file.
-        var path = Path + $"{EventTime.ToString("dd-MM-yyyy")} GeneralLog.txt";
+        // The file name uses the time of this log call.
         EventTime = DateTime.Now;
+        var path = Path + $"{EventTime.ToString("dd-MM-yyyy")} GeneralLog.txt";
         // Callers only enqueue; file writes happen on the consumer task started by Start, and
         // nothing is written until it runs.
         _logMessages.Add(new LogMessage(path, $"{EventTime} \n {message}\n"));
@@ -29,8 +28,8 @@ public static class Logger
     public static void ExceptionLogger(string message, Exception ex)
     {
         Directory.CreateDirectory(Path);
-        var path = Path + $"{EventTime.ToString("dd-MM-yyyy")} ExceptionsLog.txt";
         EventTime = DateTime.Now;
+        var path = Path + $"{EventTime.ToString("dd-MM-yyyy")} ExceptionsLog.txt";
         _logMessages.Add(new LogMessage(path, $"{EventTime} \nERROR: {message}\n {ex}\n"));
     }
 
@@ -74,8 +73,8 @@ public static class Logger
 
     public static void Stop()
     {
-        // Requires Start to have run first. Cancelling only stops the outer loop; the consuming
-        // enumerable still blocks until a new message arrives.
+        // Requires Start to have run first. Cancelling also ends the wait of the consuming
+        // enumerable, so the consumer task ends.
         _source.Cancel();
     }
 
@@ -87,7 +86,7 @@ public static class Logger
             {
                 // Blocks waiting for messages and writes them in arrival order, appending to each
                 // message's own file.
-                foreach (var message in _logMessages.GetConsumingEnumerable())
+                foreach (var message in _logMessages.GetConsumingEnumerable(_source.Token))
                 {
                     File.AppendAllText(message.Path, message.Message);
                 }
