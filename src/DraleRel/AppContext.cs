@@ -147,7 +147,6 @@ public class AppContext : ApplicationContext
             screenObj.ScreenSize = form.WindowState == FormWindowState.Normal ? form.Size : form.RestoreBounds.Size;
 
             screenObj.ScreenWindowState = form.WindowState;
-            screenObj.DeviceIndex = screenObj.DeviceIndex;
             screenObj.IsActive = true;
         }
 
@@ -205,7 +204,7 @@ public class AppContext : ApplicationContext
             {
                 // This reads the form's current state, not the saved one, and indexes the display
                 // list without a bounds check.
-                var screen = Screen.AllScreens[(int)screenObj.DeviceIndex];
+                var screen = Screen.AllScreens[screenObj.DeviceIndex];
                 form.Location = screen.WorkingArea.Location;
             }
             else

@@ -60,12 +60,11 @@ public static class SMSService
    
     public static async Task<bool> TestSMSConnection(string password, string recipientPhoneNo)
     {
-        var licenseNo = DBQueries.GetLicenseNo().ToString();
-        var deliveryPhone = recipientPhoneNo;
-        
+        var licenseNo = DBQueries.GetLicenseNo();
+
         // Uses the same number rule as SendSMS; a non-matching number returns false without any
         // request.
-        if (Regex.Match(deliveryPhone.Replace(" ", ""), "^(\\+47|47|)[49][0-9]{7,7}$").Success)
+        if (Regex.Match(recipientPhoneNo.Replace(" ", ""), "^(\\+47|47|)[49][0-9]{7,7}$").Success)
         {
             var smsClient = new SMSSoapClient(SMSSoapClient.EndpointConfiguration.SMSSoap12);
             var sendRequest = new SendV2Request(new SendV2RequestBody(

@@ -113,9 +113,7 @@ public class WrappingTextCell : DataGridViewTextBoxCell
         var advancedBorderStyle = AdjustCellBorderStyle(DataGridView.AdvancedCellBorderStyle, new DataGridViewAdvancedBorderStyle(), false, false, false, false);
         Rectangle rectangle = BorderWidths(advancedBorderStyle);
         int height = rectangle.Top + rectangle.Bottom + cellStyle.Padding.Vertical;
-        var test = MeasureTextHeight(graphics, rowData.Description, cellStyle.Font, constraintSize.Width - rectangle.Left - rectangle.Right - cellStyle.Padding.Horizontal, TextFormatFlags.WordBreak);
-
-        height += test;
+        height += MeasureTextHeight(graphics, rowData.Description, cellStyle.Font, constraintSize.Width - rectangle.Left - rectangle.Right - cellStyle.Padding.Horizontal, TextFormatFlags.WordBreak);
 
         foreach (string alternative in rowData.Alternatives)
         {

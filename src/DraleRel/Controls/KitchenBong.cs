@@ -51,8 +51,7 @@ namespace DraleRel.Controls
         {
             foreach (OrderlineModel ol in Order.Orderlines.Where(x => x.Status < OrderOrderlineStatus.Claimed))
             {
-                OrderOrderlineStatus current = ol.Status;
-                ApplyOrderlineStatusChange(ol, OrderOrderlineStatus.Claimed, current, null);
+                ApplyOrderlineStatusChange(ol, OrderOrderlineStatus.Claimed, ol.Status, null);
             }
             if (Order.Status < OrderOrderlineStatus.Claimed)
             {
@@ -120,11 +119,10 @@ namespace DraleRel.Controls
 
         private void ToggleOrderlineGroup(OrderlineHeader header)
         {
-            if (OrderlinesDGV.DataSource is not GroupedBindingList)
+            if (OrderlinesDGV.DataSource is not GroupedBindingList list)
             {
                 return;
             }
-            GroupedBindingList list = (GroupedBindingList)OrderlinesDGV.DataSource;
             // IsToggled true means the group is expanded and its rows are shown.
             header.IsToggled = !header.IsToggled;
 

@@ -68,7 +68,6 @@ namespace DraleRel.Controls
             var topOffset = cellStyle.WrapMode == DataGridViewTriState.True ? 1 : 2;
 
             valBounds.Offset(0, topOffset);
-            valBounds.Width += 0;
             valBounds.Height -= topOffset + 1;
 
             // Actually render our TableNos content now

@@ -276,16 +276,15 @@ namespace DraleRel.Handlers
                         // priority Other, are timed and staged.
                         if (ol.OrderlineRuleset.Priority <= order.CurrentStep || ol.OrderlineRuleset.Priority == Priority.Other)
                         {
-                            string _time = CalculateDisplayTimerValue(ol);
-                            if (ol.DisplayTimer != _time)
+                            string displayTimer = CalculateDisplayTimerValue(ol);
+                            if (ol.DisplayTimer != displayTimer)
                             {
-                                string value = _time;
                                 // Post does not wait for the UI thread, so timer text updates do
                                 // not stall this worker. The UI is only touched when the text
                                 // actually changed.
                                 UIThread.Post(_ =>
                                 {
-                                    ol.DisplayTimer = value;
+                                    ol.DisplayTimer = displayTimer;
                                 }, null);
                             }
 
@@ -399,7 +398,7 @@ namespace DraleRel.Handlers
         // Process completed orders and update their status
         private static void ProcessCompletedOrders(OrderModel order)
         {
-            if ((bool)Properties.Settings.Default["WithoutWaiterView"] && order.Status == OrderOrderlineStatus.Completed)
+            if (Properties.Settings.Default.WithoutWaiterView && order.Status == OrderOrderlineStatus.Completed)
             {
                 double? seconds = (DateTime.Now - order?.CompletedTimeStamp)?.TotalSeconds;
                 // A setting of zero or less falls back to 8 seconds. RemoveOrders uses the same
@@ -437,7 +436,7 @@ namespace DraleRel.Handlers
             List<OrderModel> toBeRemoved = new List<OrderModel>();
             foreach (var item in OrderList)
             {
-                if ((bool)Properties.Settings.Default["WithoutWaiterView"] && item.Status == OrderOrderlineStatus.Completed)
+                if (Properties.Settings.Default.WithoutWaiterView && item.Status == OrderOrderlineStatus.Completed)
                 {
                     if (item.CompletedTimeStamp.AddSeconds(Properties.Settings.Default.RemoveOrdersWhenWithoutWaiterscreenTimerInSec > 0 ? Properties.Settings.Default.RemoveOrdersWhenWithoutWaiterscreenTimerInSec : 8) < DateTime.Now)
                     {

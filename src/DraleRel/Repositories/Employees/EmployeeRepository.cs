@@ -88,7 +88,7 @@ namespace DraleRel.Repositories.Employees
                             if (reader.FieldCount > 2)
                             {
                                 model.StartTime = reader.GetDateTime(2);
-                                model.StopTime = reader.IsDBNull(3) ? (DateTime?)null : reader.GetDateTime(3);
+                                model.StopTime = reader.IsDBNull(3) ? null : reader.GetDateTime(3);
                                 // An employee counts as clocked in while their latest registration
                                 // has no StopTime.
                                 model.Active = model.StopTime == null; // Calculate active based on StopTime
