@@ -79,9 +79,9 @@ public class WrappingTextCell : DataGridViewTextBoxCell
                     contentBounds,
                     Selected ? cellStyle.SelectionForeColor : cellStyle.ForeColor,
                     TextFormatFlags.PathEllipsis);
-                var height2 = MeasureTextHeight(graphics, alternative.Trim(), cellStyle.Font, contentBounds.Width, TextFormatFlags.PathEllipsis);
-                contentBounds.Offset(0, height2);
-                contentBounds.Height -= height2;
+                var alternativeHeight = MeasureTextHeight(graphics, alternative.Trim(), cellStyle.Font, contentBounds.Width, TextFormatFlags.PathEllipsis);
+                contentBounds.Offset(0, alternativeHeight);
+                contentBounds.Height -= alternativeHeight;
             }
         }
     }

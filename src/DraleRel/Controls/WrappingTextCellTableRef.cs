@@ -14,10 +14,10 @@ namespace DraleRel.Controls
         protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object? value, object? formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle? advancedBorderStyle, DataGridViewPaintParts paintParts)
         {
             // Rows not bound to an ArticleOverviewModel fall back to default text painting.
-            var onj = DataGridView!.Rows[rowIndex].DataBoundItem as ArticleOverviewModel;
+            var article = DataGridView!.Rows[rowIndex].DataBoundItem as ArticleOverviewModel;
 
             // Fallback to base behavior if the table doesn't match the expected layout
-            if (onj is null || !onj.ShowTableRef || onj.TableNos.Count == 0)
+            if (article is null || !article.ShowTableRef || article.TableNos.Count == 0)
             {
                 base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
                 return;
@@ -75,7 +75,7 @@ namespace DraleRel.Controls
             {
                 // First line, the product name
                 TextRenderer.DrawText(graphics,
-                                      onj.Name,
+                                      article.Name,
                                       cellStyle.Font,
                                       valBounds,
                                       Selected ? cellStyle.SelectionForeColor : cellStyle.ForeColor,
@@ -90,13 +90,13 @@ namespace DraleRel.Controls
                 valBounds.Height -= (int)cellStyle.Font.GetHeight(graphics);
 
                 // Second, and onwards we render the TableNo's
-                foreach (var line in onj.TableNos)
+                foreach (var tableNo in article.TableNos)
                 {
                     // Line breaks are trimmed from each entry so every table number stays on a
                     // single drawn line.
                     char[] chars = { '\n', '\r' };
                     TextRenderer.DrawText(graphics,
-                                          line.Trim(chars),
+                                          tableNo.Trim(chars),
                                           cellStyle.Font,
                                           valBounds,
                                           Selected ? cellStyle.SelectionForeColor : cellStyle.ForeColor,
@@ -116,11 +116,11 @@ namespace DraleRel.Controls
         /// </summary>
         protected override Size GetPreferredSize(Graphics graphics, DataGridViewCellStyle cellStyle, int rowIndex, Size constraintSize)
         {
-            var ActualObject = DataGridView!.Rows[rowIndex].DataBoundItem as ArticleOverviewModel;
+            var article = DataGridView!.Rows[rowIndex].DataBoundItem as ArticleOverviewModel;
 
             // Must use the same condition as Paint, or the measured height would not match what is
             // drawn.
-            if (ActualObject is null || !ActualObject.ShowTableRef || ActualObject.TableNos.Count == 0)
+            if (article is null || !article.ShowTableRef || article.TableNos.Count == 0)
             {
                 return base.GetPreferredSize(graphics, cellStyle, rowIndex, constraintSize);
             }
@@ -147,9 +147,9 @@ namespace DraleRel.Controls
 
                 // Width is clamped to at least 1 so a cell narrower than its borders still
                 // measures.
-                int preferedHeight = MeasureTextHeight(graphics, ActualObject.Name, cellStyle.Font, Math.Max(1, constraintSize.Width - horizBorder), flags); // Product Name
+                int preferedHeight = MeasureTextHeight(graphics, article.Name, cellStyle.Font, Math.Max(1, constraintSize.Width - horizBorder), flags); // Product Name
 
-                foreach (var tableNo in ActualObject.TableNos)
+                foreach (var tableNo in article.TableNos)
                 {
                     char[] chars = { '\n', '\r' };
                     preferedHeight += MeasureTextHeight(graphics, tableNo.Trim(chars), cellStyle.Font, Math.Max(1, constraintSize.Width - horizBorder), flags);
@@ -162,7 +162,7 @@ namespace DraleRel.Controls
                 preferedHeight += topOffset;
 
                 // A fixed bottom margin, larger for lists of more than 15 table numbers.
-                preferedHeight += ActualObject.TableNos.Count > 15 ? 12 : 8;
+                preferedHeight += article.TableNos.Count > 15 ? 12 : 8;
 
                 // Never reports less than the row's minimum height.
                 if (preferedHeight < OwningRow.MinimumHeight)

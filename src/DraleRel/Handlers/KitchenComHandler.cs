@@ -176,13 +176,13 @@ namespace DraleRel.Handlers
                         }
                     }
 
-                    var Employees = DraleRel.DBUtilities.DBQueries.GetEmployees();
-                    if (Employees.Count > 0)
-                        UpdateEmployeesList(Employees);
+                    var employees = DraleRel.DBUtilities.DBQueries.GetEmployees();
+                    if (employees.Count > 0)
+                        UpdateEmployeesList(employees);
 
-                    var Messages = DraleRel.DBUtilities.DBQueries.GetMessages();
-                    if (Messages.Count > 0)
-                        UpdateMessagesList(Messages);
+                    var messages = DraleRel.DBUtilities.DBQueries.GetMessages();
+                    if (messages.Count > 0)
+                        UpdateMessagesList(messages);
 
                     RemoveOrders();
                     Thread.Sleep(2000);
@@ -824,12 +824,12 @@ namespace DraleRel.Handlers
             }
         }
 
-        private static void UpdateEmployeesList(List<EmployeeModel> Employees)
+        private static void UpdateEmployeesList(List<EmployeeModel> employees)
         {
             List<EmployeeModel> itemsToBeAdded = new List<EmployeeModel>();
-            for (int i = 0; i < Employees.Count; i++)
+            for (int i = 0; i < employees.Count; i++)
             {
-                var employee = Employees[i];
+                var employee = employees[i];
                 var empl = EmployeeList.FirstOrDefault(x => x.Id == employee.Id);
 
                 if (empl == null)
