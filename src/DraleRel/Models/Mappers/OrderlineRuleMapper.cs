@@ -13,7 +13,7 @@ public static class OrderlineRuleMapper
         ID = dto.OrderLineRuleID,
         Name = dto.Name,
         SortOrder = dto.SortOrder,
-        Priority = dto.SortOrder is >= 1 and <= 4 ? (Priority)dto.SortOrder : Priority.Other,
+        Priority = dto.SortOrder is >= (int)Priority.First and <= (int)Priority.Forth ? (Priority)dto.SortOrder : Priority.Other,
         KitchenEstimatedTime = 15,
     };
 }
